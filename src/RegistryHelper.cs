@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using Microsoft.Win32;
 
 namespace EltaLio
@@ -19,12 +20,34 @@ namespace EltaLio
             if(subKey == null) return;
             foreach (string value in subKey.GetValueNames())
             {
-                var data = subKey.GetValue(value);
-                if(string.IsNullOrWhiteSpace(data.ToString())) continue;
+                var data = subKey.GetValue(value, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                if(data == null) continue;
 
-                // Every value is written as a quoted string, with backslashes and quotes escaped
-                // in that order so the added escapes are not escaped again.
-                string formattedData = string.Format("\"{0}\"", data.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
+                // Strings are written quoted, with backslashes and quotes escaped in that order so
+                // the added escapes are not escaped again; other kinds in the hex forms that keep
+                // their type.
+                string formattedData;
+                switch (subKey.GetValueKind(value))
+                {
+                    case RegistryValueKind.DWord:
+                        formattedData = string.Format("dword:{0:x8}", data);
+                        break;
+                    case RegistryValueKind.QWord:
+                        formattedData = "hex(b):" + ToHex(BitConverter.GetBytes((long)data));
+                        break;
+                    case RegistryValueKind.Binary:
+                        formattedData = "hex:" + ToHex((byte[])data);
+                        break;
+                    case RegistryValueKind.ExpandString:
+                        formattedData = "hex(2):" + ToHex(Encoding.Unicode.GetBytes(data + "\0"));
+                        break;
+                    case RegistryValueKind.MultiString:
+                        formattedData = "hex(7):" + ToHex(Encoding.Unicode.GetBytes(string.Concat(Array.ConvertAll((string[])data, text => text + "\0")) + "\0"));
+                        break;
+                    default:
+                        formattedData = string.Format("\"{0}\"", data.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
+                        break;
+                }
                 string formattedValue;
 
                 // The default value comes back with an empty name and is written as @.
@@ -34,7 +57,7 @@ namespace EltaLio
                 }
                 else
                 {
-                    formattedValue = string.Format("\"{0}\"", value);
+                    formattedValue = string.Format("\"{0}\"", value.Replace("\\", "\\\\").Replace("\"", "\\\""));
                 }
                 
                 backupFile.WriteLine(string.Format("{0}={1}", formattedValue, formattedData));
@@ -44,6 +67,12 @@ namespace EltaLio
             {
                 RegistryHelper.BackupKeyToDelete(backupFile, baseKey, registrySubKey + "\\" + child, backupFileName);
             }
+            subKey.Close();
+        }
+
+        static string ToHex(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace('-', ',').ToLower();
         }
 
         public static List<string> SearchRegistryForKey(RegistryKey baseKey, string searchString)
@@ -58,6 +87,8 @@ namespace EltaLio
                 // The prefix is cut one character before the star to drop the separating
                 // backslash.
                 key = baseKey.OpenSubKey(searchString.Substring(0, searchCharacterIndex - 1));
+                // A prefix that names no key has nothing to match.
+                if (key == null) return results;
             }
             else
             {
@@ -72,8 +103,10 @@ namespace EltaLio
                     // Drops the hive name, leaving a path relative to the base key for later open
                     // and delete calls.
                     results.Add(subKey.Name.Substring(subKey.Name.IndexOf('\\')+1));
+                    subKey.Close();
                 }
             }
+            if (key != baseKey) key.Close();
             return results;
         }
     }

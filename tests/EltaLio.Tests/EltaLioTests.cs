@@ -109,7 +109,6 @@ namespace EltaLio.Tests
         {
             var key = Registry.ClassesRoot.CreateSubKey("Parent");
             key.SetValue("", @"C:\a ""b""");
-            key.SetValue("Empty", "");
             key.SetValue("Name", "value");
             key.CreateSubKey("Child").SetValue("Inner", "x");
 
@@ -117,6 +116,22 @@ namespace EltaLio.Tests
                          "[HKEY_CLASSES_ROOT\\Parent\\child]\n\"Inner\"=\"x\"\n\n",
                          Backup(Registry.ClassesRoot, "Parent"), ignoreCase: true);
             Assert.Equal("[HKEY_CLASSES_ROOT\\Missing]\n", Backup(Registry.ClassesRoot, "Missing"));
+
+            // Empty strings are kept; other kinds keep their type: regedit's dword and hex forms, strings in UTF-16 with their nulls.
+            key = Registry.ClassesRoot.CreateSubKey("Kinds");
+            key.SetValue("D", 10, RegistryValueKind.DWord);
+            key.SetValue("Q", 4294967306L, RegistryValueKind.QWord);
+            key.SetValue("B", new byte[] { 1, 0xab }, RegistryValueKind.Binary);
+            key.SetValue("M", new[] { "a", "b" }, RegistryValueKind.MultiString);
+            key.SetValue("E", "%TEMP%", RegistryValueKind.ExpandString);
+            key.SetValue("S", "");
+            string kinds = Backup(Registry.ClassesRoot, "Kinds");
+            Assert.Contains("\"D\"=dword:0000000a\n", kinds);
+            Assert.Contains("\"Q\"=hex(b):0a,00,00,00,01,00,00,00\n", kinds);
+            Assert.Contains("\"B\"=hex:01,ab\n", kinds);
+            Assert.Contains("\"M\"=hex(7):61,00,00,00,62,00,00,00,00,00\n", kinds);
+            Assert.Contains("\"E\"=hex(2):25,00,54,00,45,00,4d,00,50,00,25,00,00,00\n", kinds);
+            Assert.Contains("\"S\"=\"\"\n", kinds);
         }
 
         [Fact]
@@ -128,6 +143,7 @@ namespace EltaLio.Tests
 
             Assert.Equal(new[] { @"a\software\x" }, RegistryHelper.SearchRegistryForKey(Registry.Users, @"*\Software\X").ConvertAll(s => s.ToLower()));
             Assert.Equal(new[] { @"outer\c\software\x" }, RegistryHelper.SearchRegistryForKey(Registry.Users, @"Outer\*\Software\X").ConvertAll(s => s.ToLower()));
+            Assert.Empty(RegistryHelper.SearchRegistryForKey(Registry.Users, @"Missing\*\Software\X"));
         }
 
         [Fact]
