@@ -42,6 +42,8 @@ namespace EltaLio
 
         void BtnStartClick(object sender, EventArgs e)
         {
+            // A click while the worker still runs is ignored, as RunWorkerAsync would throw.
+            if (this.backgroundCleaner.IsBusy) return;
             InformUser("Starting the cleaning process...");
             progressBar1.Value = 0;
             // ReportProgress throws unless this flag is set before the worker starts.
@@ -160,9 +162,12 @@ namespace EltaLio
                     InformUser("Found " + entry.Key.Name + "\\" + result);
                 }
             }
-            else if (entry.Key.OpenSubKey(entry.SubKey) != null)
+            else
             {
-                InformUser("Found " + entry.ToString());
+                using (var subKey = entry.Key.OpenSubKey(entry.SubKey))
+                {
+                    if (subKey != null) InformUser("Found " + entry.ToString());
+                }
             }
         }
 
