@@ -23,8 +23,7 @@ namespace EltaLio
                 var data = subKey.GetValue(value, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 if(data == null) continue;
 
-                // Strings are written quoted, with backslashes and quotes escaped in that order so
-                // the added escapes are not escaped again; other kinds in the hex forms that keep
+                // Strings are written quoted and escaped; other kinds in the hex forms that keep
                 // their type.
                 string formattedData;
                 switch (subKey.GetValueKind(value))
@@ -45,7 +44,7 @@ namespace EltaLio
                         formattedData = "hex(7):" + ToHex(Encoding.Unicode.GetBytes(string.Concat(Array.ConvertAll((string[])data, text => text + "\0")) + "\0"));
                         break;
                     default:
-                        formattedData = string.Format("\"{0}\"", data.ToString().Replace("\\", "\\\\").Replace("\"", "\\\""));
+                        formattedData = string.Format("\"{0}\"", Escape(data.ToString()));
                         break;
                 }
                 string formattedValue;
@@ -57,7 +56,7 @@ namespace EltaLio
                 }
                 else
                 {
-                    formattedValue = string.Format("\"{0}\"", value.Replace("\\", "\\\\").Replace("\"", "\\\""));
+                    formattedValue = string.Format("\"{0}\"", Escape(value));
                 }
                 
                 backupFile.WriteLine(string.Format("{0}={1}", formattedValue, formattedData));
@@ -68,6 +67,14 @@ namespace EltaLio
                 RegistryHelper.BackupKeyToDelete(backupFile, baseKey, registrySubKey + "\\" + child, backupFileName);
             }
             subKey.Close();
+        }
+
+        /// <summary>
+        /// Escapes backslashes and quotes in that order, so the added escapes are not escaped again.
+        /// </summary>
+        static string Escape(string text)
+        {
+            return text.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
 
         static string ToHex(byte[] bytes)
