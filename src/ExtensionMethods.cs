@@ -24,8 +24,7 @@ namespace EltaLio
             if (obj.InvokeRequired)
             {
                 // The action takes no parameters, so an empty argument array is passed.
-                var args = new object[0];
-                obj.Invoke(action, args);
+                obj.Invoke(action, new object[0]);
             }
             else
             {
