@@ -110,10 +110,9 @@ namespace EltaLio
         {
             // The registry editor header is written only when the file is new, so later deletions
             // append their keys beneath it.
-            StreamWriter backupFile = null;
             if (!File.Exists(backupFileName))
             {
-                using (backupFile = new StreamWriter(backupFileName))
+                using (var backupFile = new StreamWriter(backupFileName))
                 {
                     backupFile.WriteLine("Windows Registry Editor Version 5.00");
                     backupFile.WriteLine();
