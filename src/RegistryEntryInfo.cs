@@ -8,17 +8,17 @@ namespace EltaLio
         /// <summary>
         /// The hive is given by its short name; any other name throws ArgumentException.
         /// </summary>
-        public RegistryEntryInfo(string key, string value, bool delete)
+        public RegistryEntryInfo(string key, string subKey, bool delete)
         {
             if (key == "HKCR") Key = Registry.ClassesRoot;
             else if (key == "HKCU") Key = Registry.CurrentUser;
             else if (key == "HKLM") Key = Registry.LocalMachine;
             else if (key == "HKU") Key = Registry.Users;
             else throw new ArgumentException("The registry key must be HKCR, HKCU, HKLM, or HKU");
-            SubKey = value;
+            SubKey = subKey;
             // A "*" in the path switches to a search over the hive's immediate subkeys instead of
             // a fixed path.
-            Search = value.Contains("*");
+            Search = subKey.Contains("*");
             Delete = delete;
         }
         public RegistryKey Key { get; private set; }
